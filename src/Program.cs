@@ -84,6 +84,23 @@ namespace IElfToArray
     {
         const UInt32 SHT_PROGBITS = 0x01;
         const UInt32 SHF_ALLOC = 0x02;
+        public static void Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("Usage: IElfToArray FILE");
+                return;
+            }
+            byte[] elfFile = System.IO.File.ReadAllBytes(args[0]);
+            var Elf32_Ehdr = new Elf32_Ehdr_type();
+            ReadElfIdentification(ref Elf32_Ehdr, elfFile);
+            var SectionsTable = new Elf32_Shdr_type[Elf32_Ehdr.e_shnum];
+            for (int i = 0; i < SectionsTable.Length; i++)
+            {
+                SectionsTable[i] = new Elf32_Shdr_type();
+            }
+            ReadSections(elfFile, Elf32_Ehdr.e_shoff, Elf32_Ehdr.e_shentsize, ref SectionsTable);
+        }
         public static void ReadSections(byte[] elfFile, uint e_shoff, ushort e_shentsize, ref Elf32_Shdr_type[] SectionsTable)
         {
             int i = 0;
