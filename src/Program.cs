@@ -42,8 +42,7 @@ namespace IElfToArray
             returnString += e_phnum.ToString("X2") + " ";
             returnString += e_shentsize.ToString("X2") + " ";
             returnString += e_shnum.ToString("X2") + " ";
-            // e_shstrndx is printed in decimal while every other field is hexadecimal.
-            returnString += e_shstrndx.ToString() + "\n\n";
+            returnString += e_shstrndx.ToString("X2") + "\n\n";
             return returnString;
         }
 
