@@ -141,11 +141,11 @@ namespace IElfToArray
             {
                 // ReadInt already checks elfFile[5] on this first pass, so the file must hold at
                 // least 16 bytes before any field is read.
-                Elf32_Ehdr.e_ident[i] = (byte) ReadInt(elfFile, i+0 , 1);
+                Elf32_Ehdr.e_ident[i] = (byte) ReadInt(elfFile, i, 1);
             }
-            Elf32_Ehdr.e_type = (UInt16) ReadInt(elfFile, 0 + 16, 2); // 16 Ã¤r offset e_type, 2 bytes lÃ¥ng
-            Elf32_Ehdr.e_machine  = (UInt16) ReadInt(elfFile, 0+18, 2); // 18 Ã¤r offset e_machine, 2 bytes lÃ¥ng
-            Elf32_Ehdr.e_version = (uint) ReadInt(elfFile, +20, 4); // 20 Ã¤r offset e_version, 4 bytes lÃ¥nga.
+            Elf32_Ehdr.e_type = (UInt16) ReadInt(elfFile, 16, 2); // 16 Ã¤r offset e_type, 2 bytes lÃ¥ng
+            Elf32_Ehdr.e_machine  = (UInt16) ReadInt(elfFile, 18, 2); // 18 Ã¤r offset e_machine, 2 bytes lÃ¥ng
+            Elf32_Ehdr.e_version = (uint) ReadInt(elfFile, 20, 4); // 20 Ã¤r offset e_version, 4 bytes lÃ¥nga.
             Elf32_Ehdr.e_entry  = (uint) ReadInt(elfFile, 24, 4); // 24 Ã¤r offset e_entry, 4 bytes lÃ¥ng
             Elf32_Ehdr.e_phoff  = (uint) ReadInt(elfFile, 28, 4); // 28 Ã¤r offset e_phoff, 4 bytes lÃ¥ng
             Elf32_Ehdr.e_shoff = (uint) ReadInt(elfFile, 32, 4); // 32 Ã¤r offset e_shoff, 4 bytes lÃ¥ng
