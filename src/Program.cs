@@ -123,7 +123,7 @@ namespace IElfToArray
                 item.sh_info = (uint)ReadInt(elfFile, shdrOff + 28, 4);
                 item.sh_addralign = (uint)ReadInt(elfFile, shdrOff + 32, 4);
                 item.sh_entsize = (uint)ReadInt(elfFile, shdrOff + 36, 4);
-                i=  i + 1; ;
+                i = i + 1;
             }
             // Printing waits for a second pass so that nothing is written if any entry read throws
             // partway.
